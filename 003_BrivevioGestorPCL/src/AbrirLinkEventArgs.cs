@@ -1,0 +1,9 @@
+using System;
+
+namespace Brivevio.Gestor.PCL
+{
+    public class AbrirLinkEventArgs : EventArgs
+    {
+        public String UrlAbrir { get; set; }
+    }
+}

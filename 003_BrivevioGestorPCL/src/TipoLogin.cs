@@ -1,0 +1,11 @@
+namespace Brivevio.Gestor.PCL
+{
+    /// <summary>
+    /// Explicit values are kept, so stored or transmitted numbers keep their meaning.
+    /// </summary>
+    public enum TipoLogin
+    {
+        Professor = 0,
+        Aluno = 1
+    }
+}
