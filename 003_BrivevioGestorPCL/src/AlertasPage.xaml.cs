@@ -1,7 +1,4 @@
 using Brivevio.Gestor.ServiceHelper;
-using Brivevio.Gestor.ServiceHelper.HTML;
-using Brivevio.Gestor.ServiceHelper.MobileService;
-using Brivevio.Gestor.ServiceHelper.SyncXml;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;

@@ -5,6 +5,7 @@ namespace Brivevio.Gestor.PCL
     /// </summary>
     public enum TipoLogin
     {
+        Nenhum = -1,
         Professor = 0,
         Aluno = 1
     }

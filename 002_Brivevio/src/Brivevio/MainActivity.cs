@@ -3,11 +3,8 @@ using Android.Content;
 using Android.Content.PM;
 using Android.OS;
 using Android.Runtime;
-using Android.Support.Design.Widget;
-using Android.Support.V7.Widget;
 using Firebase;
 using Firebase.Iid;
-using Firebase.Messaging;
 using Gestor.Droid;
 using Microsoft.AppCenter;
 using System;
@@ -197,13 +194,13 @@ namespace Brivevio
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
         }
 
-        // Fixed settings for this school build, including the portal address and the database file
-        // name.
+        // Fixed settings for this school build, including the database file name; the portal
+        // address comes from the setting URL_SERVICE when it is set.
         public static DadosDaEscola getEscola()
         {
             return new DadosDaEscola()
             {
-                 UrlService = "https://portal.escola.example/gestaoescolar", 
+                 UrlService = System.Environment.GetEnvironmentVariable("URL_SERVICE") ?? "https://portal.escola.example/gestaoescolar", 
                  Nome = "Escola Modelo",
                  Endereco = "---",
                  TextoDescritivo = "",

@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using Brivevio.Gestor.Servico;
 using Xamarin.Forms.Xaml;
 
 namespace Brivevio.Gestor.PCL.Paginas

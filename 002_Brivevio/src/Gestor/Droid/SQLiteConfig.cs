@@ -1,6 +1,8 @@
 using System;
 using Brivevio.Gestor.PCL.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Gestor.Droid.SQLiteConfig))]
+
 namespace Gestor.Droid
 {
     /// <summary>

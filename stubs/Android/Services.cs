@@ -1,0 +1,56 @@
+// Stand-ins for the services that MainActivity starts: Firebase (the device gets a random push
+// token at once), App Center (only logs) and ShortcutBadger (the launcher badge, shown on the
+// device screen). None of them reaches a server.
+using System;
+using Android.Content;
+
+namespace Firebase
+{
+    public class FirebaseApp
+    {
+        public static FirebaseApp InitializeApp(Context context)
+        {
+            return new FirebaseApp();
+        }
+    }
+}
+
+namespace Firebase.Iid
+{
+    public class FirebaseInstanceId
+    {
+        public static FirebaseInstanceId Instance { get; } = new FirebaseInstanceId();
+
+        public string Token { get; } = Guid.NewGuid().ToString("N");
+    }
+}
+
+namespace Microsoft.AppCenter
+{
+    public static class AppCenter
+    {
+        public static void Start(string appSecret, params Type[] services)
+        {
+            Console.Error.WriteLine("I/AppCenter: start " + string.Join(", ", Array.ConvertAll(services, s => s.Name)));
+        }
+    }
+}
+
+namespace Microsoft.AppCenter.Crashes
+{
+    public class Crashes
+    {
+    }
+}
+
+namespace ME.Leolin.Shortcutbadger
+{
+    public static class ShortcutBadger
+    {
+        public static bool ApplyCount(Context context, int badgeCount)
+        {
+            StandIn.Phone.Badge = badgeCount;
+            return true;
+        }
+    }
+}
