@@ -25,7 +25,7 @@ namespace StandIn
             }
             if (alerta != null)
             {
-                tela.AppendLine("alert: " + alerta.Title + ": " + alerta.Message);
+                tela.AppendLine("alert: " + alerta.Title + ": " + (alerta.Message ?? "").Replace("\n", " / "));
                 tela.AppendLine("  buttons: " + string.Join(" ", new[] { alerta.Accept, alerta.Cancel }.Where(b => b != null).Select(b => "[" + b + "]")));
             }
             if (badge != null)

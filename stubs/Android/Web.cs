@@ -153,7 +153,7 @@ namespace StandIn
         static string Texto(string html)
         {
             html = Regex.Replace(html, "<(head|script|style)[^>]*>.*?</\\1>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
-            html = Regex.Replace(html, "<(br|/p|/h\\d|/div|/li|/tr|/title)[^>]*>", "\n", RegexOptions.IgnoreCase);
+            html = Regex.Replace(html, "<(br|/p|/h\\d|/div|/li|/tr|/title|/a)[^>]*>", "\n", RegexOptions.IgnoreCase);
             return WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", ""));
         }
 
