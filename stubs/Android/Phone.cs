@@ -40,7 +40,7 @@ namespace StandIn
         public static void Run<T>(string[] extras) where T : Activity, new()
         {
             // Android always gives the app its files folder.
-            Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Documents"));
+            Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile, Environment.SpecialFolderOption.DoNotVerify), "Documents"));
 
             var intent = new Intent(Intent.ActionMain);
             foreach (var extra in extras)
@@ -98,7 +98,8 @@ namespace StandIn
                 if (!Ui.Invoke(Sincroniza))
                     break;
             }
-            Console.Write(Ui.Invoke(() => Screen.Render(_visivel, _alertas.FirstOrDefault(), Badge, Navegador())));
+            // A blank line ends each screen.
+            Console.WriteLine(Ui.Invoke(() => Screen.Render(_visivel, _alertas.FirstOrDefault(), Badge, Navegador())));
             Console.Out.Flush();
         }
 

@@ -2,6 +2,7 @@
 // token at once), App Center (only logs) and ShortcutBadger (the launcher badge, shown on the
 // device screen). None of them reaches a server.
 using System;
+using System.IO;
 using Android.Content;
 
 namespace Firebase
@@ -21,7 +22,18 @@ namespace Firebase.Iid
     {
         public static FirebaseInstanceId Instance { get; } = new FirebaseInstanceId();
 
-        public string Token { get; } = Guid.NewGuid().ToString("N");
+        /// <summary>
+        /// A random token, made on the device's first start and kept in its home folder.
+        /// </summary>
+        public string Token { get; } = TokenDoAparelho();
+
+        static string TokenDoAparelho()
+        {
+            var arquivo = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile, Environment.SpecialFolderOption.DoNotVerify), ".firebase-token");
+            if (!File.Exists(arquivo))
+                File.WriteAllText(arquivo, Guid.NewGuid().ToString("N"));
+            return File.ReadAllText(arquivo);
+        }
     }
 }
 
