@@ -69,7 +69,7 @@ namespace Brivevio.Tests
         static string Raiz()
         {
             var pasta = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(pasta.FullName, "Brivevio.sln")))
+            while (!File.Exists(Path.Combine(pasta.FullName, "Brivevio.slnx")))
                 pasta = pasta.Parent;
             return pasta.FullName;
         }
