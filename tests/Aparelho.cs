@@ -112,7 +112,7 @@ namespace Brivevio.Tests
                 return aparelho.Comando("pick drpTipoAcesso " + tipo, "type txtUsuario " + usuario, "type txtSenha " + senha, "tap Entrar");
         }
 
-        static int PortaLivre()
+        internal static int PortaLivre()
         {
             var escuta = new TcpListener(IPAddress.Loopback, 0);
             escuta.Start();

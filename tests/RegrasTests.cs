@@ -149,6 +149,24 @@ namespace Brivevio.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task ChamadasAoPortal_ContadorEAcessoNegado()
+        {
+            using (var portal = new Portal.PortalServer(Path.Combine(AppContext.BaseDirectory, "portal.json"), ComPortal.PortaLivre()))
+            {
+                portal.Start();
+                Helpers.Escola.UrlService = portal.UrlService;
+                var contador = new ContadorMensagemChatUsuario(new Usuario { Tipo = TipoLogin.Professor, Login = "carla", Senha = "giz2026" });
+                Assert.Null(contador.RetornoOriginal);
+                await contador.Inicializa();
+                Assert.Equal("NAO_USA", contador.RetornoOriginal);
+
+                var erro = await Assert.ThrowsAsync<System.Net.Http.HttpRequestException>(() => Brivevio.Gestor.ServiceHelper.HttpRequestHelper.getWebString(
+                    Helpers.getUrlAvisos(new Usuario { Tipo = TipoLogin.Aluno, Login = "2024001", Senha = "errada" })));
+                Assert.Equal(System.Net.HttpStatusCode.Forbidden, erro.StatusCode);
+            }
+        }
+
+        [Fact]
         public void ContadorMensagemChat_BadgeSoComNumero()
         {
             var contador = new ContadorMensagemChatUsuario(new Usuario { QtdMensagemChat = "3" });
