@@ -28,6 +28,7 @@ namespace StandIn
         static readonly List<AlertArguments> _alertas = new List<AlertArguments>();
         static Activity _activity;
         static Page _visivel;
+        static bool _parado;
 
         /// <summary>
         /// Addresses handed to the system browser.
@@ -77,7 +78,8 @@ namespace StandIn
             }
             Ui.Invoke(() =>
             {
-                _activity.Stop();
+                if (!_parado)
+                    _activity.Stop();
                 _activity.Destroy();
             });
         }
@@ -235,10 +237,14 @@ namespace StandIn
                     Volta();
                     return;
                 case "stop":
-                    _activity.Stop();
+                    if (!_parado)
+                        _activity.Stop();
+                    _parado = true;
                     return;
                 case "resume":
-                    _activity.Restart();
+                    if (_parado)
+                        _activity.Restart();
+                    _parado = false;
                     return;
                 default:
                     Falha(linha);
