@@ -90,8 +90,6 @@ namespace StandIn
                 filhos = new Element[] { pagina.Content };
             else if (raiz is ContentView conteudo)
                 filhos = new Element[] { conteudo.Content };
-            else if (raiz is ScrollView rolagem)
-                filhos = new Element[] { rolagem.Content };
             else if (raiz is Layout layout)
                 filhos = ((ILayoutController)layout).Children;
             else
