@@ -104,11 +104,12 @@ namespace Brivevio.Tests
         }
 
         /// <summary>
-        /// Signs an account in from the login screen and closes the app.
+        /// Signs an account in from the login screen and closes the app; on another HOME when
+        /// one is given.
         /// </summary>
-        protected string Entra(int tipo, string usuario, string senha)
+        protected string Entra(int tipo, string usuario, string senha, string home = null)
         {
-            using (var aparelho = Abre())
+            using (var aparelho = new Aparelho(home ?? Home, UrlService))
                 return aparelho.Comando("pick drpTipoAcesso " + tipo, "type txtUsuario " + usuario, "type txtSenha " + senha, "tap Entrar");
         }
 

@@ -45,8 +45,7 @@ namespace Brivevio.Tests
             Assert.Single(Conta("2024001").Tokens);
             Assert.Equal(new[] { "2024001" }, Contas());
 
-            using (var aparelho = new Aparelho(Path.Combine(Home, "outro"), UrlService))
-                tela = aparelho.Comando("pick drpTipoAcesso 0", "type txtUsuario carla", "type txtSenha giz2026", "tap Entrar");
+            tela = Entra(0, "carla", "giz2026", Path.Combine(Home, "outro"));
             Assert.Contains("== Olá, Carla Mendes", tela);
             Assert.Contains("web: " + UrlService + "/admin?usuario=carla", tela);
             Assert.Single(Conta("carla").Tokens);
@@ -181,8 +180,7 @@ namespace Brivevio.Tests
                 Assert.Contains("Conversas de Ana Souza.", tela);
                 Assert.Contains("toolbar: [chat.png] [alertas.png]", aparelho.Comando("back"));
             }
-            using (var aparelho = new Aparelho(Path.Combine(Home, "outro"), UrlService))
-                Assert.Contains("toolbar: [alertas.png]", aparelho.Comando("pick drpTipoAcesso 0", "type txtUsuario carla", "type txtSenha giz2026", "tap Entrar"));
+            Assert.Contains("toolbar: [alertas.png]", Entra(0, "carla", "giz2026", Path.Combine(Home, "outro")));
         }
 
         [Fact]

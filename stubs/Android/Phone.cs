@@ -268,7 +268,7 @@ namespace StandIn
                 alerta.SetResult(texto == alerta.Accept);
                 return;
             }
-            var item = Screen.Toolbar(pagina).FirstOrDefault(t => Screen.Icone(t) == texto);
+            var item = pagina.ToolbarItems.FirstOrDefault(t => Screen.Icone(t) == texto);
             if (item != null)
             {
                 ((IMenuItemController)item).Activate();

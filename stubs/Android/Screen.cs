@@ -17,7 +17,7 @@ namespace StandIn
             tela.AppendLine("== " + (pagina == null ? "(no page)" : pagina.Title ?? ""));
             if (pagina != null)
             {
-                var icones = Toolbar(pagina).Select(t => "[" + Icone(t) + "]").ToList();
+                var icones = pagina.ToolbarItems.Select(t => "[" + Icone(t) + "]").ToList();
                 if (icones.Count > 0)
                     tela.AppendLine("toolbar: " + string.Join(" ", icones));
                 foreach (var view in Visiveis<View>(pagina))
@@ -102,11 +102,6 @@ namespace StandIn
         public static IEnumerable<object> Itens(ListView lista)
         {
             return lista.TemplatedItems.Select(c => c.BindingContext);
-        }
-
-        public static IEnumerable<ToolbarItem> Toolbar(Page pagina)
-        {
-            return pagina.ToolbarItems;
         }
 
         public static string Icone(ToolbarItem item)
