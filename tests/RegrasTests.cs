@@ -114,14 +114,15 @@ namespace Brivevio.Tests
         {
             using (var dao = new UsuarioDao())
             {
-                dao.Insert(new Usuario { Tipo = TipoLogin.Professor, Login = "carla", NomeUsuario = "Carla" });
-                dao.Insert(new Usuario { Tipo = TipoLogin.Professor, Login = "CARLA", NomeUsuario = "Carla Mendes" });
+                dao.Insert(new Usuario { Tipo = TipoLogin.Professor, Login = "carla", NomeUsuario = "Carla", Senha = "giz2025" });
+                dao.Insert(new Usuario { Tipo = TipoLogin.Professor, Login = "CARLA", NomeUsuario = "Carla Mendes", Senha = "giz2026" });
                 dao.Insert(new Usuario { Tipo = TipoLogin.Aluno, Login = "carla", NomeUsuario = "Carla aluna" });
                 dao.Insert(new Usuario { Tipo = TipoLogin.Aluno, Login = "2024001", NomeUsuario = "Ana" });
 
                 var todos = dao.ListarTodos();
                 Assert.Equal(new[] { "CARLA", "carla", "2024001" }, todos.Select(u => u.Login));
                 Assert.Equal("Carla Mendes", todos[0].NomeUsuario);
+                Assert.Equal("giz2026", todos[0].Senha);
 
                 dao.SetUltimoLogin(todos[2]);
                 Assert.Equal(new[] { "2024001" }, dao.ListarTodos().Where(u => u.UltimoUsuarioLogado).Select(u => u.Login));

@@ -29,6 +29,7 @@ namespace Brivevio.Gestor.PCL
                 user.Foto = contato.Foto;
                 user.NomeUsuario = contato.NomeUsuario;
                 user.Login = contato.Login;
+                user.Senha = contato.Senha;
                 _conexao.Update(user);
                 return;
             }
