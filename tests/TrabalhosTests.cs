@@ -82,6 +82,8 @@ namespace Brivevio.Tests
                 Assert.Contains("== Olá, Carla Mendes", aparelho.Tela);
                 Assert.Contains("web: " + UrlService + "/avisos/conselho", aparelho.Tela);
             }
+            using (var aparelho = Abre("tipo=professor", "login=carla", "url=http://127.0.0.1:1/outro"))
+                Assert.Contains("web: " + UrlService + "/admin?usuario=carla", aparelho.Tela);
             using (var aparelho = new Aparelho(Path.Combine(Home, "outro"), UrlService, "tipo=aluno", "login=2024001", "url=" + UrlService + "/avisos/reuniao"))
                 Assert.Contains("button [Entrar]", aparelho.Tela);
         }

@@ -81,13 +81,13 @@ namespace Brivevio
                 }
 
                 // Every extra is read as a string and logged; a key matching "url" in any case
-                // becomes the page to open.
+                // becomes the page to open when it is an address on the school's portal.
                 foreach (string key in Intent.Extras.KeySet())
                 {
                     var value = Intent.Extras.GetString(key);
                     Android.Util.Log.Debug(TAG, "Key: {0} Value: {1}", key, value);
 
-                    if (key.ToUpper().Equals("URL"))
+                    if (key.ToUpper().Equals("URL") && value != null && value.StartsWith(getEscola().UrlService + "/"))
                     {
                         // The URL is also stored globally so it can be read after the app has
                         // loaded.
