@@ -118,14 +118,15 @@ namespace Brivevio.Tests
                 dao.Insert(new Usuario { Tipo = TipoLogin.Professor, Login = "CARLA", NomeUsuario = "Carla Mendes", Senha = "giz2026" });
                 dao.Insert(new Usuario { Tipo = TipoLogin.Aluno, Login = "carla", NomeUsuario = "Carla aluna" });
                 dao.Insert(new Usuario { Tipo = TipoLogin.Aluno, Login = "2024001", NomeUsuario = "Ana" });
+                dao.Insert(new Usuario { Tipo = TipoLogin.Professor, Login = "2024001", NomeUsuario = "Ana professora" });
 
                 var todos = dao.ListarTodos();
-                Assert.Equal(new[] { "CARLA", "carla", "2024001" }, todos.Select(u => u.Login));
+                Assert.Equal(new[] { "CARLA", "carla", "2024001", "2024001" }, todos.Select(u => u.Login));
                 Assert.Equal("Carla Mendes", todos[0].NomeUsuario);
                 Assert.Equal("giz2026", todos[0].Senha);
 
                 dao.SetUltimoLogin(todos[2]);
-                Assert.Equal(new[] { "2024001" }, dao.ListarTodos().Where(u => u.UltimoUsuarioLogado).Select(u => u.Login));
+                Assert.Equal(new[] { todos[2].UsuarioId }, dao.ListarTodos().Where(u => u.UltimoUsuarioLogado).Select(u => u.UsuarioId));
                 dao.ResetaLogados();
                 Assert.DoesNotContain(dao.ListarTodos(), u => u.UltimoUsuarioLogado);
             }
@@ -141,6 +142,10 @@ namespace Brivevio.Tests
             dao.Insert(new Alerta { Titulo = "T2", Texto = "M", Destinatario = "carla" });
             dao.Insert(new Alerta { Titulo = "T3", Texto = "M", Destinatario = "2024001" });
             Assert.Equal(new[] { "T", "T3" }, dao.ListarTodos().Select(a => a.Titulo));
+            Helpers.UsuarioLogado.Login = "carla";
+            Assert.Equal(new[] { "T", "T2" }, dao.ListarTodos().Select(a => a.Titulo));
+            Helpers.UsuarioLogado.Login = "2024001";
+            dao.DeleteById(0);
 
             dao.DeleteAll(new Usuario { Login = "carla" });
             Assert.Equal(2, dao.ListarTodos().Count);

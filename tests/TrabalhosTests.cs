@@ -123,7 +123,7 @@ namespace Brivevio.Tests
                 tela = aparelho.Comando("link 1");
                 Assert.Contains("== Olá, Ana Souza", tela);
                 Assert.Contains("Bem-vindo, Ana Souza!", tela);
-                Assert.Single(Conta("2024001").Tokens);
+                Assert.Empty(Conta("2024001").Tokens);
             }
         }
 
@@ -198,8 +198,12 @@ namespace Brivevio.Tests
                 Assert.Contains("row 2: Carla Mendes", aparelho.Tela);
                 Assert.Contains("== Olá, Ana Souza", aparelho.Comando("row 1"));
             }
+            Conta("2024001").Notificacoes[0].Pagina = "/aluno/boletim.faces";
             using (var aparelho = Abre())
+            {
                 Assert.Contains("== Alertas (2)", aparelho.Comando("back", "tap alertas.png"));
+                Assert.Contains("Bem-vindo, Ana Souza!", aparelho.Comando("row 1", "tap Mais infos"));
+            }
         }
 
         [Fact]

@@ -29,9 +29,9 @@ namespace Brivevio.Gestor.PCL
 
         public void Insert(Alerta contato)
         {
-            // Duplicates are judged only by equal Titulo and Texto across all users, so a second
-            // user's identical alert is silently dropped.
-            var countAlertas = _conexao.Table<Alerta>().Where(s => (s.Titulo == contato.Titulo && s.Texto == contato.Texto)).Any();
+            // Duplicates are judged by equal Titulo and Texto for the same user, so a second
+            // user's identical alert is stored for that user.
+            var countAlertas = _conexao.Table<Alerta>().Where(s => (s.Titulo == contato.Titulo && s.Texto == contato.Texto && s.Destinatario == contato.Destinatario)).Any();
             if (countAlertas == true)
             {
                 return;
@@ -77,10 +77,11 @@ namespace Brivevio.Gestor.PCL
 
         public void DeleteById(int id)
         {
-            // An unknown id yields null, which is then passed to Delete.
+            // An unknown id yields null, and nothing is deleted.
             var alerta = _conexao.Table<Alerta>().Where(a => a.AlertaID == id).FirstOrDefault();
 
-            _conexao.Delete(alerta);
+            if (alerta != null)
+                _conexao.Delete(alerta);
         }
 
         public List<Alerta> ListarTodos()

@@ -1,6 +1,7 @@
 using Brivevio.Gestor.ServiceHelper;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Xamarin.Forms;
 using Brivevio.Gestor.Info;
 
@@ -44,7 +45,7 @@ namespace Brivevio.Gestor.PCL
                 string aviso = await HttpRequestHelper.getWebString(Helpers.getUrlAvisos(Helpers.UsuarioLogado));
 
                 // Any failure in download or parsing lands in the catch below, which shows the
-                // message but leaves IsRefreshing set, so the pull spinner keeps running.
+                // message and stops the pull spinner.
                 listaAvisos = Helpers.xmlDeserializer_Avisos(aviso);
                 Device.BeginInvokeOnMainThread(() =>
                 {
@@ -64,6 +65,8 @@ namespace Brivevio.Gestor.PCL
             }
             catch (Exception erro)
             {
+                lstNotificacoes.IsRefreshing = false;
+                Title = "Todos Alertas";
                 await DisplayAlert("Aviso", "Aconteceu um erro : " + erro.Message, "Ok");
             }
         }
@@ -147,8 +150,10 @@ namespace Brivevio.Gestor.PCL
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            // Leaving the page by any route also pops it from the navigation stack.
-            this.Navigation.PopAsync();
+            // Leaving the page by any route also pops it from the navigation stack, unless it is
+            // no longer on top of it.
+            if (this.Navigation.NavigationStack.LastOrDefault() == this)
+                this.Navigation.PopAsync();
         }
 
     }

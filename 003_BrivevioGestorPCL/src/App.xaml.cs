@@ -119,6 +119,7 @@ namespace Brivevio.Gestor.PCL
             var _sqlConnection = new SQLiteConnection(Path.Combine(config.DiretorioDb, this._dadosEscola.NomeBancoDados));
             _sqlConnection.CreateTable<Usuario>();
             _sqlConnection.CreateTable<Alerta>();
+            _sqlConnection.Dispose();
         }
 
         protected override void OnResume()

@@ -39,7 +39,7 @@ namespace Brivevio.Gestor.PCL
 
 
             var senha = SHA.ComputeSHA1Hash(pass);
-            var parametros = String.Format("/login/{0}?action=loginXML&{1}={2}&senha={3}&app=1&foto=1", tipoUrl, tipoLogin, user, senha);
+            var parametros = String.Format("/login/{0}?action=loginXML&{1}={2}&senha={3}&app=1&foto=1", tipoUrl, tipoLogin, WebUtility.UrlEncode(user), senha);
             return Escola.UrlService + parametros;
 
         }
@@ -59,7 +59,7 @@ namespace Brivevio.Gestor.PCL
             var tipoLogin = usuario.Tipo == TipoLogin.Aluno ? "ra" : "usuario";
 
             var senha = SHA.ComputeSHA1Hash(usuario.Senha);
-            var parametros = String.Format(tipoUrl + "{0}={1}&senhaCodificada={2}&app=1", tipoLogin, usuario.Login, senha);
+            var parametros = String.Format(tipoUrl + "{0}={1}&senhaCodificada={2}&app=1", tipoLogin, WebUtility.UrlEncode(usuario.Login), senha);
             return Escola.UrlService + parametros;
 
         }
@@ -75,7 +75,7 @@ namespace Brivevio.Gestor.PCL
 
             var senha = SHA.ComputeSHA1Hash(usuario.Senha);
             var tipoChat = usuario.Tipo == TipoLogin.Aluno ? "chat" : "";
-            var parametros = String.Format(tipoUrl + "{0}={1}&senhaCodificada={2}&destino={3}&app=1", tipoLogin, usuario.Login, senha, tipoChat);
+            var parametros = String.Format(tipoUrl + "{0}={1}&senhaCodificada={2}&destino={3}&app=1", tipoLogin, WebUtility.UrlEncode(usuario.Login), senha, tipoChat);
             return Escola.UrlService + parametros;
         }
 
@@ -86,7 +86,7 @@ namespace Brivevio.Gestor.PCL
 
             var senha = SHA.ComputeSHA1Hash(usuario.Senha);
             var deviceid = WebUtility.UrlEncode(TOKEN);
-            var parametros = String.Format("/login" + tipoUrl + "?action=registerMobile&{0}={1}&senha={2}&token={3}&plataforma={4}", tipoLogin, usuario.Login, senha, deviceid, Escola.Plataforma);
+            var parametros = String.Format("/login" + tipoUrl + "?action=registerMobile&{0}={1}&senha={2}&token={3}&plataforma={4}", tipoLogin, WebUtility.UrlEncode(usuario.Login), senha, deviceid, Escola.Plataforma);
             return Escola.UrlService + parametros;
         }
 		
@@ -97,7 +97,7 @@ namespace Brivevio.Gestor.PCL
 
             var senha = SHA.ComputeSHA1Hash(usuario.Senha);
             var deviceid = WebUtility.UrlEncode(TOKEN);
-            var parametros = String.Format("/login" + tipoUrl + "?action=listNotificacoes&{0}={1}&senha={2}&token={3}&plataforma={4}", tipoLogin, usuario.Login, senha, deviceid, Escola.Plataforma);
+            var parametros = String.Format("/login" + tipoUrl + "?action=listNotificacoes&{0}={1}&senha={2}&token={3}&plataforma={4}", tipoLogin, WebUtility.UrlEncode(usuario.Login), senha, deviceid, Escola.Plataforma);
             return Escola.UrlService + parametros;
         }
 
@@ -108,7 +108,7 @@ namespace Brivevio.Gestor.PCL
 
             var senha = SHA.ComputeSHA1Hash(usuario.Senha);
             var deviceid = WebUtility.UrlEncode(TOKEN);
-            var parametros = String.Format("/login" + tipoUrl + "?action=unregisterMobile&{0}={1}&senha={2}&token={3}&plataforma={4}", tipoLogin, usuario.Login, senha, deviceid, Escola.Plataforma);
+            var parametros = String.Format("/login" + tipoUrl + "?action=unregisterMobile&{0}={1}&senha={2}&token={3}&plataforma={4}", tipoLogin, WebUtility.UrlEncode(usuario.Login), senha, deviceid, Escola.Plataforma);
             return Escola.UrlService + parametros;
         }
 
@@ -171,7 +171,7 @@ namespace Brivevio.Gestor.PCL
             var tipoLogin = usuario.Tipo == TipoLogin.Aluno ? "ra" : "usuario";
 
             var senha = SHA.ComputeSHA1Hash(usuario.Senha);
-            var parametros = String.Format("/login" + tipoUrl + "?action=countMensagensChat&{0}={1}&senha={2}", tipoLogin, usuario.Login, senha);
+            var parametros = String.Format("/login" + tipoUrl + "?action=countMensagensChat&{0}={1}&senha={2}", tipoLogin, WebUtility.UrlEncode(usuario.Login), senha);
             return Escola.UrlService + parametros;
         }
 

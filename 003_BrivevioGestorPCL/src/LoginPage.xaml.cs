@@ -113,7 +113,6 @@ namespace Brivevio.Gestor.PCL
 
             Device.BeginInvokeOnMainThread(() =>
             {
-                _sessaoExpiradaorigem = 0;
                 if (LoginAtuomatico && !_adicionaConta)
                 {
                     btnLogin.IsEnabled = false;
@@ -197,10 +196,12 @@ namespace Brivevio.Gestor.PCL
                 if (_sessaoExpiradaorigem == 1)
                 {
                     Helpers.HOME_PAGE.Refresh(usuarioLogado);
+                    await this.Navigation.PopModalAsync(true);
                 }
                 else if (_sessaoExpiradaorigem == 2)
                 {
                     Helpers.HOME_PAGE._PageChatView.Refresh();
+                    await this.Navigation.PopModalAsync(true);
                 }
                 else if (_adicionaConta)
                 {

@@ -64,7 +64,7 @@ namespace Brivevio.Gestor.PCL
         public void SetUltimoLogin(Usuario usuarioLogado)
         {
             _conexao.Execute("update usuario set UltimoUsuarioLogado=0");
-            _conexao.Execute("update usuario set UltimoUsuarioLogado=1 where Login=?", usuarioLogado.Login);
+            _conexao.Execute("update usuario set UltimoUsuarioLogado=1 where Login=? and Tipo=?", usuarioLogado.Login, usuarioLogado.Tipo);
 
         }
         public void ResetaLogados()

@@ -8,7 +8,7 @@ namespace Brivevio.Gestor.PCL
         /// <summary>
         /// Tag is a two-way int property that defaults to 0.
         /// </summary>
-        public static readonly BindableProperty TagProperty = BindableProperty.Create("Tag", typeof(int), typeof(int), default(int), BindingMode.TwoWay, null);
+        public static readonly BindableProperty TagProperty = BindableProperty.Create("Tag", typeof(int), typeof(myButton), default(int), BindingMode.TwoWay, null);
 
         public int Tag
         {

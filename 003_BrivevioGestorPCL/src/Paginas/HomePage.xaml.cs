@@ -290,9 +290,9 @@ namespace Brivevio.Gestor.PCL.Paginas
             wait.IsVisible = false;
             this.web.IsVisible = !wait.IsVisible;
 
-            // Reads the current Content, which may be a newer WebView than the one that raised the
-            // event.
-            WebView w = (WebView)this.Content;
+            // Reads the current web view, which may be a newer WebView than the one that raised the
+            // event, whether or not Refresh has made it the page's Content.
+            WebView w = this.web;
             try
             {
                 // The portal marks each page in a meta tag; a missing tag makes the script fail,
