@@ -22,7 +22,7 @@ namespace Brivevio.Tests
         public Aparelho(string home, string urlService, params string[] extras)
         {
             var config = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
-            var dll = Path.Combine(Raiz(), "002_Brivevio", "bin", config, "net10.0", "Brivevio.dll");
+            var dll = Path.Combine(Raiz(), "Brivevio", "bin", config, "net10.0", "Brivevio.dll");
             var inicio = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, StandardOutputEncoding = Encoding.UTF8 };
             inicio.ArgumentList.Add(dll);
             foreach (var extra in extras)
