@@ -73,13 +73,13 @@ namespace Brivevio.Gestor.PCL
             var mi = ((MenuItem)sender);
 
             // CommandParameter is bound to UsuarioId in the row template, so it holds an int.
-            int idAluno = (int)mi.CommandParameter;
+            int idUsuario = (int)mi.CommandParameter;
 
             using (UsuarioDao dao = new UsuarioDao())
             {
 
                 Brivevio.Gestor.PCL.Usuario usuario = (from a in dao.ListarTodos()
-                                          where a.UsuarioId == idAluno
+                                          where a.UsuarioId == idUsuario
                                           select a).FirstOrDefault();
                 if (usuario == null)
                 {
@@ -106,10 +106,10 @@ namespace Brivevio.Gestor.PCL
                         dao.Delete(usuario);
                         // The account's alerts are deleted after the account itself, using the
                         // same Usuario object.
-                        AlertaDao fp = new AlertaDao();
-                        fp.DeleteAll(usuario);
+                        AlertaDao alertaDao = new AlertaDao();
+                        alertaDao.DeleteAll(usuario);
 
-                        fp.Dispose();
+                        alertaDao.Dispose();
 
                         wait.IsVisible = false;
                         // Refreshing while the page is still open leaves the list consistent if a

@@ -16,7 +16,7 @@ namespace Brivevio.Gestor.PCL
     {
         private Task _taskToken = null;
         private string _url = null;
-        private bool LoginAtuomatico = false;
+        private bool LoginAutomatico = false;
 		private bool _adicionaConta = false;
         private int _sessaoExpiradaorigem;
 
@@ -93,9 +93,9 @@ namespace Brivevio.Gestor.PCL
             drpTipoAcesso.SelectedIndex = (int)usuario.Tipo;
             txtUsuario.Text = usuario.Login;
             txtSenha.Text = usuario.Senha;
-            LoginAtuomatico = true;
-            stControles.IsVisible = !LoginAtuomatico;
-            stAguarde.IsVisible = LoginAtuomatico;
+            LoginAutomatico = true;
+            stControles.IsVisible = !LoginAutomatico;
+            stAguarde.IsVisible = LoginAutomatico;
         }
 
         private void WaitToken()
@@ -113,7 +113,7 @@ namespace Brivevio.Gestor.PCL
 
             Device.BeginInvokeOnMainThread(() =>
             {
-                if (LoginAtuomatico && !_adicionaConta)
+                if (LoginAutomatico && !_adicionaConta)
                 {
                     btnLogin.IsEnabled = false;
                     EfetuaLogin();

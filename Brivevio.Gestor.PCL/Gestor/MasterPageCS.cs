@@ -82,7 +82,7 @@ namespace Gestor
                 ItemTemplate = new DataTemplate(() =>
                 {
 
-                    var grid = new StackLayout()
+                    var stackItem = new StackLayout()
                     {
                         Margin = new Thickness(5, 10),
                         Orientation = StackOrientation.Horizontal
@@ -128,17 +128,17 @@ namespace Gestor
                     label.Margin = new Thickness(5, 0, 0, 0);
                     labelMatricula.Margin = new Thickness(0, 5, 0, 0);
 
-                    grid.Children.Add(icon);
+                    stackItem.Children.Add(icon);
 
                     var stackLayoutNome = new StackLayout();
                     stackLayoutNome.Children.Add(label);
                     stackLayoutNome.Children.Add(labelMatricula);
 
-                    grid.Children.Add(stackLayoutNome);
+                    stackItem.Children.Add(stackLayoutNome);
 
                     return new ViewCell
                     {
-                        View = grid,
+                        View = stackItem,
                     };
                 }),
                 VerticalOptions = LayoutOptions.FillAndExpand,

@@ -318,8 +318,8 @@ namespace Brivevio.Gestor.PCL.Paginas
 
                         wait.IsVisible = true;
 
-                        LoginPage l = new LoginPage(usuarioLogado, 1);
-                        await Navigation.PushModalAsync(l);
+                        LoginPage login = new LoginPage(usuarioLogado, 1);
+                        await Navigation.PushModalAsync(login);
                     }
                 }
             }
