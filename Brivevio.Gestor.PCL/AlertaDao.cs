@@ -31,8 +31,7 @@ namespace Brivevio.Gestor.PCL
         {
             // Duplicates are judged by equal Titulo and Texto for the same user, so a second
             // user's identical alert is stored for that user.
-            var countAlertas = _conexao.Table<Alerta>().Where(s => (s.Titulo == contato.Titulo && s.Texto == contato.Texto && s.Destinatario == contato.Destinatario)).Any();
-            if (countAlertas == true)
+            if (_conexao.Table<Alerta>().Where(s => (s.Titulo == contato.Titulo && s.Texto == contato.Texto && s.Destinatario == contato.Destinatario)).Any())
             {
                 return;
             }
@@ -88,9 +87,7 @@ namespace Brivevio.Gestor.PCL
         {
             var login = Helpers.UsuarioLogado.Login;
 
-            List<Alerta> listaAlertas = _conexao.Table<Alerta>().Where(a => a.Destinatario == login).ToList();
-
-            return listaAlertas;
+            return _conexao.Table<Alerta>().Where(a => a.Destinatario == login).ToList();
         }
 
         public void Dispose()

@@ -22,8 +22,6 @@ namespace Brivevio.Gestor.PCL
         {
             var usuario = Helpers.UsuarioLogado;
 
-            // Assumes Content is still the WebView; the constructor sets it to web.
-            var web = (WebView) Content;
             try
             {
                 var script = "document.querySelector('meta[name=\"brivevio_pagina\"]').content";
@@ -84,16 +82,13 @@ namespace Brivevio.Gestor.PCL
 
             web.Navigating += Web_Navigating;
             web.Navigated += Web_Navigated;
-            // Replaces the XAML StackLayout, dropping the activity indicator, so Web_Navigated can
-            // cast Content to WebView.
+            // Replaces the XAML StackLayout, dropping the activity indicator.
             Content = web;
         }
 
         public async void Refresh()
         {
-            var url = Helpers.getChatUrl(Helpers.UsuarioLogado);
-
-            web.Source = url;
+            web.Source = Helpers.getChatUrl(Helpers.UsuarioLogado);
         }
 
         protected override void OnAppearing()

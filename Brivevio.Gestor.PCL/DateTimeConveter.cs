@@ -14,9 +14,7 @@ namespace Brivevio.Gestor.PCL
                 // The value is normalized to UTC first, then shown in local time. A Kind of
                 // Unspecified is treated as local by ToUniversalTime. Example: 13:00 UTC on a
                 // UTC-3 device displays as "dd/MM/yyyy 10:00".
-                var result = TimeZoneInfo.ConvertTime(date.ToUniversalTime(), TimeZoneInfo.Local).ToString("dd/MM/yyyy HH:mm");
-
-                return result;
+                return TimeZoneInfo.ConvertTime(date.ToUniversalTime(), TimeZoneInfo.Local).ToString("dd/MM/yyyy HH:mm");
             }
 
 

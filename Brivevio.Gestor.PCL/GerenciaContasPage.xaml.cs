@@ -99,9 +99,7 @@ namespace Brivevio.Gestor.PCL
 
                         // The server unregistration runs first; if it throws, the catch skips the
                         // local delete, so the account stays on the device.
-                        var url = Helpers.getUrlUnRegistration(usuario);
-
-                        await Brivevio.Gestor.ServiceHelper.HttpRequestHelper.getWebString(url);
+                        await Brivevio.Gestor.ServiceHelper.HttpRequestHelper.getWebString(Helpers.getUrlUnRegistration(usuario));
 
                         dao.Delete(usuario);
                         // The account's alerts are deleted after the account itself, using the

@@ -119,15 +119,11 @@ namespace Brivevio.Gestor.PCL
             try
             {
 
-                login resul = null;
-
                 using (StringReader txtReader = new StringReader(xml))
                 {
                     var xs = new XmlSerializer(typeof(login));
-                    resul = (login)xs.Deserialize(txtReader);
+                    return (login)xs.Deserialize(txtReader);
                 }
-
-                return resul;
             }
             catch (Exception ex)
             {
@@ -142,8 +138,6 @@ namespace Brivevio.Gestor.PCL
 
             try
             {
-                List<Notificacao> resul = null;
-
                 var root = new XmlRootAttribute();
                 root.ElementName = "Notificacoes";
                 root.IsNullable = true;
@@ -151,10 +145,8 @@ namespace Brivevio.Gestor.PCL
                 using (StringReader txtReader = new StringReader(xml))
                 {
                     XmlSerializer xs = new XmlSerializer(typeof(List<Notificacao>), root);
-                    resul = (List<Notificacao>)xs.Deserialize(txtReader);
-
+                    return (List<Notificacao>)xs.Deserialize(txtReader);
                 }
-                return resul;
             }
             catch (Exception ex)
             {

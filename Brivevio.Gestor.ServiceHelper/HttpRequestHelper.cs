@@ -16,8 +16,7 @@ namespace Brivevio.Gestor.ServiceHelper
                 // Sends Connection: close so each call's connection is not kept alive after this
                 // disposable client is released.
                 httpClient.DefaultRequestHeaders.ConnectionClose = true;
-                var contest = await httpClient.GetStringAsync(url);
-                return contest;
+                return await httpClient.GetStringAsync(url);
             }
         }
     }

@@ -16,9 +16,7 @@ namespace Brivevio.Gestor.PCL.Paginas
 
             // The recovery form lives on the school's service host, so Helpers.Escola must be set
             // before this page is built.
-            var EsqueciSenhaInicial = Helpers.Escola.UrlService + "/faces/aluno/cadastrarSenha.xhtml";
-
-            webEsqueciSenha.Source = EsqueciSenhaInicial;
+            webEsqueciSenha.Source = Helpers.Escola.UrlService + "/faces/aluno/cadastrarSenha.xhtml";
             webEsqueciSenha.Navigated += WebEsqueciSenha_Navigated;
         }
         private void WebEsqueciSenha_Navigated(object sender, WebNavigatedEventArgs e)

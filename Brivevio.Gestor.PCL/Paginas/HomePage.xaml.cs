@@ -262,11 +262,8 @@ namespace Brivevio.Gestor.PCL.Paginas
             }
             catch (Exception)
             {
-                // Fallback loads the home URL directly, skipping the logoff redirect; the first
-                // two locals are not used.
-                var urlLogOff = Helpers.getLogoffUrl();
-                var urlgetHomeUrl = Helpers.getHomeUrl(_usuarioLogado);
-                web.Source = new Uri(urlgetHomeUrl);
+                // Fallback loads the home URL directly, skipping the logoff redirect.
+                web.Source = new Uri(Helpers.getHomeUrl(_usuarioLogado));
             }
         }
 
