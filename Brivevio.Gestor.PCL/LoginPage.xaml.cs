@@ -7,6 +7,7 @@ using Brivevio.Gestor.ServiceHelper;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Brivevio.Gestor.PCL.MasterPage;
+using Brivevio.Gestor.PCL.Util;
 using Brivevio.Gestor.Info.Escola;
 using Xamarin.Essentials;
 
@@ -198,7 +199,7 @@ namespace Brivevio.Gestor.PCL
                     Helpers.HOME_PAGE.Refresh(usuarioLogado);
                     await this.Navigation.PopModalAsync(true);
                 }
-                else if (_sessaoExpiradaorigem == 2)
+                else if (_sessaoExpiradaorigem == LoginForm.MENSAGENS)
                 {
                     Helpers.HOME_PAGE._PageChatView.Refresh();
                     await this.Navigation.PopModalAsync(true);
@@ -252,10 +253,10 @@ namespace Brivevio.Gestor.PCL
 
         private void Handle_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (drpTipoAcesso.SelectedIndex == 1)
+            if (drpTipoAcesso.SelectedIndex == (int)TipoLogin.Aluno)
                 txtUsuario.Placeholder = "RM";
 
-            if (drpTipoAcesso.SelectedIndex == 0)
+            if (drpTipoAcesso.SelectedIndex == (int)TipoLogin.Professor)
                 txtUsuario.Placeholder = "Usuário";
         }
     }
