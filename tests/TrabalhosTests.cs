@@ -8,7 +8,7 @@ using Xunit;
 namespace Brivevio.Tests
 {
     /// <summary>
-    /// One test for each job of SCOPE.md, through MainActivity on the device stand-in, then the
+    /// One test for each of the app's jobs, through MainActivity on the device stand-in, then the
     /// error paths that the jobs rest on.
     /// </summary>
     public class TrabalhosTests : ComPortal

@@ -10,7 +10,7 @@ namespace Gestor
         public byte[] IconSource { get; set; }
 
         /// <summary>
-        /// No shown code sets or reads this member.
+        /// Nothing sets or reads this member.
         /// </summary>
         public Type TargetType { get; set; }
 
